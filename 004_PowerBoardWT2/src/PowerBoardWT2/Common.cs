@@ -1,0 +1,38 @@
+using System.IO;
+using System.Collections.Generic;
+using System;
+
+namespace PowerBoardWT2
+{
+    class Common
+    {
+        static public void DebugLog(string debugMessage)
+        {
+            StreamWriter fileWriter = new StreamWriter("C:\\\\tmp\\\\powerboard.log", true);
+            fileWriter.WriteLine(DateTime.UtcNow + " : " + debugMessage);
+            fileWriter.Flush();
+            fileWriter.Close();
+        }
+
+        static public void DebugLogDetailed(string debugMessage)
+        {
+            StreamWriter fileWriter = new StreamWriter("C:\\\\tmp\\\\powerboard_detailed.log", true);
+            fileWriter.WriteLine(DateTime.UtcNow + " : " + debugMessage);
+            fileWriter.Flush();
+            fileWriter.Close();
+        }
+
+        static public void DebugLogDetailed(string debugMessage, List<String> strList)
+        {
+            StreamWriter fileWriter = new StreamWriter("C:\\\\tmp\\\\powerboard_detailed.log", true);
+            fileWriter.WriteLine(DateTime.UtcNow + " : " + debugMessage);
+            foreach (string strItem in strList)
+            {
+                fileWriter.WriteLine(DateTime.UtcNow + " : strItem = " + strItem);
+            }
+            fileWriter.Flush();
+            fileWriter.Close();
+        }
+
+    }
+}

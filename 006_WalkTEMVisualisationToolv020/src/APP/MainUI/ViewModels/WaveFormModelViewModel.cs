@@ -1,0 +1,57 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Input;
+using FilesLib;
+using HelperLib;
+using MahApps.Metro.Controls.Dialogs;
+using MainUI.Models;
+using MainUI.Models.Utils;
+using Models = MainUI.Models;
+
+namespace MainUI.ViewModels
+{
+    public class WaveFormModelViewModel : ViewModelBase
+    {
+        readonly TaskCompletionSource<bool> _tcs = new TaskCompletionSource<bool>();
+        List<Models.Channel> _channels;
+        TemMeasurement _temMeasurement;
+
+        public Task AwaitCloseTask => _tcs.Task;
+
+        public ICommand CloseCommand { get; set; }
+        public string WaveForm { get; set; }
+        public List<Models.Channel> Channels { get => _channels; set { _channels = value; OnPropertyChanged("Channels"); } }
+        public bool Cancel { get; set; }
+        public TemMeasurement TemMeasurement { get => _temMeasurement; set { _temMeasurement = value;
+                Channels = new List<Models.Channel>() {
+                    new Models.Channel() { ChannelName = FilesLib.Channel.VMD1, Frequency = _temMeasurement.StackedVolt[FilesLib.Channel.VMD1].Frequency, OnTime = _temMeasurement.StackedVolt[FilesLib.Channel.VMD1].TxTurnOnTime },
+                    new Models.Channel() { ChannelName = FilesLib.Channel.HMD1, Frequency = _temMeasurement.StackedVolt[FilesLib.Channel.HMD1].Frequency, OnTime = _temMeasurement.StackedVolt[FilesLib.Channel.HMD1].TxTurnOnTime },
+                    new Models.Channel() { ChannelName = FilesLib.Channel.VMD_HM, Frequency = _temMeasurement.StackedVolt[FilesLib.Channel.VMD_HM].Frequency, OnTime = _temMeasurement.StackedVolt[FilesLib.Channel.VMD_HM].TxTurnOnTime },
+                    new Models.Channel() { ChannelName = FilesLib.Channel.HMD2, Frequency = _temMeasurement.StackedVolt[FilesLib.Channel.HMD2].Frequency, OnTime = _temMeasurement.StackedVolt[FilesLib.Channel.HMD2].TxTurnOnTime }
+                };
+
+            } }
+
+        public WaveFormModelViewModel(Action<WaveFormModelViewModel> closeHandler) {
+            Cancel = false;
+            CloseCommand = new RelayCommand(p => {
+                closeHandler(this);
+                _tcs.SetResult(true);
+            }
+            , p => true
+            );
+        }
+
+        public void butCancel() {
+            Cancel = true;
+            CloseCommand.Execute(this);
+        }
+
+        public void butOK() {
+            Cancel = false;
+            CloseCommand.Execute(this);
+        }
+    }
+}
