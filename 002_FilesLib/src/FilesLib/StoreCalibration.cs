@@ -29,7 +29,7 @@ namespace FilesLib
         public void Store()
         {
             string jsonString = JsonSerializer.Serialize(Calibration);
-            File.WriteAllText(Directory.GetCurrentDirectory() + "\\Calibration.json", jsonString);
+            File.WriteAllText(Path.Combine(Directory.GetCurrentDirectory(), "Calibration.json"), jsonString);
         }
     }
 }

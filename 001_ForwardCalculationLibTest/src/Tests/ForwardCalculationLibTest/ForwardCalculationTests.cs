@@ -14,15 +14,14 @@ namespace ForwardCalculationLibTests
         public void TestForwardCalculation()
         {
             // Statics
-            Channel preferredChan = Channel.LM;
+            Channel preferredChan = Channel.Channel1;
 
             // Set up the forward, add to it
-            string aarhusInvDir = Directory.GetCurrentDirectory() + @"\AarhusInv";
+            string aarhusInvDir = Path.Combine(Directory.GetCurrentDirectory(), "AarhusInv");
             ForwardCalculation fwd = new ForwardCalculation();
             fwd.SetDirToAarhusInv(aarhusInvDir);
             TemMeasurement dat = new TemMeasurement();
-            dat.LoadData("E:\\dev\\WalkTEM_Calibrator\\WalkTEMCalibrator\\TestData" +
-                         "\\20191024_083056_937_Station1.usf");
+            dat.LoadData("TestData/tem_measurement_test.usf");
 
             ResistivityModel rm = new ResistivityModel();
             rm.AddLayer(new Point { X = 33.5, Y = 2.1 });
@@ -40,6 +39,12 @@ namespace ForwardCalculationLibTests
                 dat.StackedVolt[preferredChan].TxTurnOnTime * -1);
 
             fwd.Run(rm, wm, dat, -1.5e-6, 1.15, preferredChan);
+
+            Assert.AreEqual(dat.StackedVolt[preferredChan].Data.Count, fwd.ForwardCalculatedRhoA[preferredChan].Count);
+            foreach (Point rhoA in fwd.ForwardCalculatedRhoA[preferredChan])
+            {
+                Assert.IsTrue(double.IsFinite(rhoA.Y) && rhoA.Y > 0, "rhoA " + rhoA.Y + " at " + rhoA.X);
+            }
         }
     }
 }

@@ -11,7 +11,7 @@ namespace FilesLibTests
         {
             FileInfo info = new FileInfo();
 
-            info.DeserializeFileInfoJson("..\\..\\..\\..\\TestFiles\\file_info_test.json");
+            info.DeserializeFileInfoJson("../../../../TestFiles/file_info_test.json");
 
             Assert.AreEqual("C:\\Users\\user1\\Desktop\\test_waveform_WalkTEM\\HM_LM_12V\\20191024_083056_937_Station1.usf", info.Paths.UsfPath);
             Assert.AreEqual("C:\\Users\\user1\\Desktop\\test_waveform_WalkTEM\\HM_LM_12V\\WT_UW_LM_On_40x40_12V.txt", info.Paths.WaveformPaths.LM.OnRamp);

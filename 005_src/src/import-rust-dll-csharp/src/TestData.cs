@@ -19,7 +19,7 @@ namespace import_rust_dll_csharp
             }
             this.Data = new double[6, n];
 
-            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"data\");
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data") + Path.DirectorySeparatorChar;
             for (int i = 0; i < 6; i++)
             {
                 string file = path + OHMS.ohms[i] + ending;
@@ -36,7 +36,7 @@ namespace import_rust_dll_csharp
         {
             try
             {
-                return File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"data\") + OHMS.ohms[0] + ending).Length;
+                return File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data") + Path.DirectorySeparatorChar + OHMS.ohms[0] + ending).Length;
             }
             catch
             {
