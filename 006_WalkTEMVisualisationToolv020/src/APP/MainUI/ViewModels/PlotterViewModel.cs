@@ -12,6 +12,7 @@ using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
 using LogarithmicAxis = OxyPlot.Axes.LogarithmicAxis;
+using FileInfo = System.IO.FileInfo;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
@@ -36,15 +37,15 @@ namespace MainUI.ViewModels
         private const double PanSpeed = 5;
         readonly Dictionary<Channel, string> _colorMap = new Dictionary<Channel, string>
           {
-              {Channel.VMD1,      "#980000"},
-              {Channel.HMD1,      "#00ffff"},
-              {Channel.VMD_HM,    "#ff0000"},
-              {Channel.HMD2,      "#ff00ff"},
-              {Channel.VMD2,      "#ff9900"},
-              {Channel.VMD_HM2,   "#0000ff"},
-              {Channel.VMD_LM,    "#9900ff"},
-              {Channel.HMD_HM,    "#ffff00"},
-              {Channel.HMD_LM,    "#93c47d"}
+              {Channel.Channel1,      "#980000"},
+              {Channel.Channel2,      "#00ffff"},
+              {Channel.Channel3,    "#ff0000"},
+              {Channel.Channel4,      "#ff00ff"},
+              {Channel.Channel5,      "#ff9900"},
+              {Channel.Channel6,   "#0000ff"},
+              {Channel.Channel7,    "#9900ff"},
+              {Channel.Channel8,    "#ffff00"},
+              {Channel.Channel9,    "#93c47d"}
           };
 
         DateTime _recordingTime;

@@ -26,10 +26,10 @@ namespace MainUI.ViewModels
         public bool Cancel { get; set; }
         public TemMeasurement TemMeasurement { get => _temMeasurement; set { _temMeasurement = value;
                 Channels = new List<Models.Channel>() {
-                    new Models.Channel() { ChannelName = FilesLib.Channel.VMD1, Frequency = _temMeasurement.StackedVolt[FilesLib.Channel.VMD1].Frequency, OnTime = _temMeasurement.StackedVolt[FilesLib.Channel.VMD1].TxTurnOnTime },
-                    new Models.Channel() { ChannelName = FilesLib.Channel.HMD1, Frequency = _temMeasurement.StackedVolt[FilesLib.Channel.HMD1].Frequency, OnTime = _temMeasurement.StackedVolt[FilesLib.Channel.HMD1].TxTurnOnTime },
-                    new Models.Channel() { ChannelName = FilesLib.Channel.VMD_HM, Frequency = _temMeasurement.StackedVolt[FilesLib.Channel.VMD_HM].Frequency, OnTime = _temMeasurement.StackedVolt[FilesLib.Channel.VMD_HM].TxTurnOnTime },
-                    new Models.Channel() { ChannelName = FilesLib.Channel.HMD2, Frequency = _temMeasurement.StackedVolt[FilesLib.Channel.HMD2].Frequency, OnTime = _temMeasurement.StackedVolt[FilesLib.Channel.HMD2].TxTurnOnTime }
+                    new Models.Channel() { ChannelName = FilesLib.Channel.Channel1, Frequency = _temMeasurement.StackedVolt[FilesLib.Channel.Channel1].Frequency, OnTime = _temMeasurement.StackedVolt[FilesLib.Channel.Channel1].TxTurnOnTime },
+                    new Models.Channel() { ChannelName = FilesLib.Channel.Channel2, Frequency = _temMeasurement.StackedVolt[FilesLib.Channel.Channel2].Frequency, OnTime = _temMeasurement.StackedVolt[FilesLib.Channel.Channel2].TxTurnOnTime },
+                    new Models.Channel() { ChannelName = FilesLib.Channel.Channel3, Frequency = _temMeasurement.StackedVolt[FilesLib.Channel.Channel3].Frequency, OnTime = _temMeasurement.StackedVolt[FilesLib.Channel.Channel3].TxTurnOnTime },
+                    new Models.Channel() { ChannelName = FilesLib.Channel.Channel4, Frequency = _temMeasurement.StackedVolt[FilesLib.Channel.Channel4].Frequency, OnTime = _temMeasurement.StackedVolt[FilesLib.Channel.Channel4].TxTurnOnTime }
                 };
 
             } }

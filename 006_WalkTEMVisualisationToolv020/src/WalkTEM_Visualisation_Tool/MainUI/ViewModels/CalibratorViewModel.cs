@@ -253,19 +253,19 @@ namespace MainUI.ViewModels
             switch (_plotType)
             {
                 case PlotTypes.Channel1:
-                    selectedChannel = Channel.ChannelA1;
+                    selectedChannel = Channel.Channel1;
                     break;
                 case PlotTypes.Channel2:
-                    selectedChannel = Channel.ChannelA2;
+                    selectedChannel = Channel.Channel2;
                     break;
                 case PlotTypes.Channel3:
-                    selectedChannel = Channel.ChannelB1;
+                    selectedChannel = Channel.Channel3;
                     break;
                 case PlotTypes.Channel4:
-                    selectedChannel = Channel.ChannelB2;
+                    selectedChannel = Channel.Channel4;
                     break;
                 default:
-                    selectedChannel = Channel.ChannelUndefined;
+                    selectedChannel = Channel.ChannelX;
                     break;
             }
 
@@ -534,6 +534,7 @@ namespace MainUI.ViewModels
 
 
                     PlotModel = plotModel;
+                    AvailableChannels = availablePlotTypes.Where(plotType => (int)plotType < 16).ToList();
                     PlotType = PlotTypes.HmOffRampWaveForm;
                     success = true;
                 }
@@ -1110,23 +1111,23 @@ namespace MainUI.ViewModels
             switch (_plotType)
             {
                 case PlotTypes.Channel1:
-                    selectedChannel = Channel.ChannelA1;
+                    selectedChannel = Channel.Channel1;
                     break;
                 case PlotTypes.Channel2:
-                    selectedChannel = Channel.ChannelA2;
+                    selectedChannel = Channel.Channel2;
                     break;
                 case PlotTypes.Channel3:
-                    selectedChannel = Channel.ChannelB1;
+                    selectedChannel = Channel.Channel3;
                     break;
                 case PlotTypes.Channel4:
-                    selectedChannel = Channel.ChannelB2;
+                    selectedChannel = Channel.Channel4;
                     break;
                 default:
-                    selectedChannel = Channel.ChannelUndefined;
+                    selectedChannel = Channel.ChannelX;
                     break;
             }
 
-            if (selectedChannel == Channel.ChannelUndefined)
+            if (selectedChannel == Channel.ChannelX)
             {
                 return;
             }
@@ -1203,8 +1204,8 @@ namespace MainUI.ViewModels
                         {
                             Factor = _factorValue[plotType],
                             TimeShift = _timeShiftValue[plotType] * 1e-6,
-                            WaveformCurve = GetWaveFormCurveFromSeries(Channel.ChannelA1),
-                            WaveformType = GetWaveFormTypeFromSeries(Channel.ChannelA1)
+                            WaveformCurve = GetWaveFormCurveFromSeries(Channel.Channel1),
+                            WaveformType = GetWaveFormTypeFromSeries(Channel.Channel1)
                         };
                         break;
                     case PlotTypes.Channel2:
@@ -1212,8 +1213,8 @@ namespace MainUI.ViewModels
                         {
                             Factor = _factorValue[plotType],
                             TimeShift = _timeShiftValue[plotType] * 1e-6,
-                            WaveformCurve = GetWaveFormCurveFromSeries(Channel.ChannelA2),
-                            WaveformType = GetWaveFormTypeFromSeries(Channel.ChannelA2)
+                            WaveformCurve = GetWaveFormCurveFromSeries(Channel.Channel2),
+                            WaveformType = GetWaveFormTypeFromSeries(Channel.Channel2)
                         };
                         break;
                     case PlotTypes.Channel3:
@@ -1221,8 +1222,8 @@ namespace MainUI.ViewModels
                         {
                             Factor = _factorValue[plotType],
                             TimeShift = _timeShiftValue[plotType] * 1e-6,
-                            WaveformCurve = GetWaveFormCurveFromSeries(Channel.ChannelB1),
-                            WaveformType = GetWaveFormTypeFromSeries(Channel.ChannelB1)
+                            WaveformCurve = GetWaveFormCurveFromSeries(Channel.Channel3),
+                            WaveformType = GetWaveFormTypeFromSeries(Channel.Channel3)
                         };
                         break;
                     case PlotTypes.Channel4:
@@ -1230,8 +1231,8 @@ namespace MainUI.ViewModels
                         {
                             Factor = _factorValue[plotType],
                             TimeShift = _timeShiftValue[plotType] * 1e-6,
-                            WaveformCurve = GetWaveFormCurveFromSeries(Channel.ChannelB2),
-                            WaveformType = GetWaveFormTypeFromSeries(Channel.ChannelB2)
+                            WaveformCurve = GetWaveFormCurveFromSeries(Channel.Channel4),
+                            WaveformType = GetWaveFormTypeFromSeries(Channel.Channel4)
                         };
                         break;
                     default:

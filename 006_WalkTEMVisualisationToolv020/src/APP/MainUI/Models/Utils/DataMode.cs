@@ -1,0 +1,4 @@
+namespace MainUI.Models.Utils
+{
+    public enum DataMode { Stacked, Raw }
+}

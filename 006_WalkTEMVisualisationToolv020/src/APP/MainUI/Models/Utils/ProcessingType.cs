@@ -1,0 +1,4 @@
+namespace MainUI.Models.Utils
+{
+    public enum ProcessingType { RemovePoints, RemoveOffset }
+}
