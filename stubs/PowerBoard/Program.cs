@@ -30,8 +30,8 @@ namespace PowerBoard
         [DllImport("libc", SetLastError = true)] static extern int unlockpt(int fd);
         [DllImport("libc")] static extern IntPtr ptsname(int fd);
         [DllImport("libc", SetLastError = true)] static extern int open(string path, int flags);
-        [DllImport("libc", SetLastError = true)] static extern unsafe nint read(int fd, byte* buffer, nint count);
-        [DllImport("libc", SetLastError = true)] static extern unsafe nint write(int fd, byte* buffer, nint count);
+        [DllImport("libc", SetLastError = true)] static extern nint read(int fd, byte[] buffer, nint count);
+        [DllImport("libc", SetLastError = true)] static extern nint write(int fd, byte[] buffer, nint count);
         [DllImport("libc")] static extern int tcgetattr(int fd, byte[] termios);
         [DllImport("libc")] static extern void cfmakeraw(byte[] termios);
         [DllImport("libc")] static extern int tcsetattr(int fd, int when, byte[] termios);
@@ -94,17 +94,13 @@ namespace PowerBoard
             File.Delete(link);
         }
 
-        static unsafe void Serve()
+        static void Serve()
         {
             byte[] buffer = new byte[1024];
             StringBuilder received = new StringBuilder();
             while (true)
             {
-                nint count;
-                fixed (byte* bytes = buffer)
-                {
-                    count = read(_master, bytes, buffer.Length);
-                }
+                nint count = read(_master, buffer, buffer.Length);
                 if (count <= 0)
                 {
                     Thread.Sleep(100);
@@ -225,15 +221,12 @@ namespace PowerBoard
         }
 
         // the whole output in one write
-        static unsafe void Send(List<string> lines)
+        static void Send(List<string> lines)
         {
             lock (Lock)
             {
                 byte[] output = Encoding.ASCII.GetBytes(string.Join("", lines.Select(line => line + "\n")));
-                fixed (byte* bytes = output)
-                {
-                    write(_master, bytes, output.Length);
-                }
+                write(_master, output, output.Length);
             }
         }
     }
