@@ -40,6 +40,21 @@ namespace PowerBoardWT2Tests
             }
         }
 
+        // as the board was told in Readings
+        static void AssertReadings(PollOutput poll)
+        {
+            Assert.IsTrue(poll.IsExternalPower);
+            Assert.AreEqual(23456, poll.ExternalVoltage);
+            Assert.IsTrue(poll.IsBatOneConnected);
+            Assert.AreEqual(16100, poll.BatOneVoltage);
+            Assert.AreEqual(77, poll.BatOneChargeLevel);
+            Assert.IsFalse(poll.IsBatOneCharging);
+            Assert.IsTrue(poll.IsBatTwoConnected);
+            Assert.AreEqual(15500, poll.BatTwoVoltage);
+            Assert.AreEqual(55, poll.BatTwoChargeLevel);
+            Assert.IsTrue(poll.IsBatTwoCharging);
+        }
+
         [TestMethod]
         public void PollPowerAndAboutAsProgramMainCallsThem()
         {
@@ -52,18 +67,7 @@ namespace PowerBoardWT2Tests
                 board.StandardInput.Flush();
                 System.Threading.Thread.Sleep(300);
 
-                PollOutput poll = gets.Poll();
-
-                Assert.IsTrue(poll.IsExternalPower);
-                Assert.AreEqual(23456, poll.ExternalVoltage);
-                Assert.IsTrue(poll.IsBatOneConnected);
-                Assert.AreEqual(16100, poll.BatOneVoltage);
-                Assert.AreEqual(77, poll.BatOneChargeLevel);
-                Assert.IsFalse(poll.IsBatOneCharging);
-                Assert.IsTrue(poll.IsBatTwoConnected);
-                Assert.AreEqual(15500, poll.BatTwoVoltage);
-                Assert.AreEqual(55, poll.BatTwoChargeLevel);
-                Assert.IsTrue(poll.IsBatTwoCharging);
+                AssertReadings(gets.Poll());
 
                 Assert.IsTrue(gets.Power().IsPowerButtonPressed);
                 Assert.IsFalse(gets.Power().IsPowerButtonPressed);
@@ -89,16 +93,7 @@ namespace PowerBoardWT2Tests
 
                 PollOutput poll = gets.PollOld();
                 Assert.IsFalse(poll.IsError, string.Join("; ", gets.GetErrorListOld()));
-                Assert.IsTrue(poll.IsExternalPower);
-                Assert.AreEqual(23456, poll.ExternalVoltage);
-                Assert.AreEqual(77, poll.BatOneChargeLevel);
-                Assert.AreEqual(16100, poll.BatOneVoltage);
-                Assert.IsFalse(poll.IsBatOneCharging);
-                Assert.IsTrue(poll.IsBatOneConnected);
-                Assert.AreEqual(55, poll.BatTwoChargeLevel);
-                Assert.AreEqual(15500, poll.BatTwoVoltage);
-                Assert.IsTrue(poll.IsBatTwoCharging);
-                Assert.IsTrue(poll.IsBatTwoConnected);
+                AssertReadings(poll);
 
                 PollExtras extras = gets.ExtrasOld();
                 Assert.IsFalse(extras.IsError, string.Join("; ", gets.GetErrorListOld()));
