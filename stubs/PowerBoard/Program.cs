@@ -12,7 +12,8 @@
 //   4th connected bits: 1 battery one, 2 battery two), smbr 0a 02 the AC word (5f... with external power);
 //   smbs: "Status=0 last read=<the last read value, 4 hex digits>". Anything else: "OK".
 // A line "press" on standard input: the board reports "IO: In PBTN=on." and "IO: In PBTN=off." ahead of its
-// status lines until it is next told to be quiet. End of standard input ends it.
+// status lines, however long it stays quiet before them, until it is told to be quiet after it has reported them
+// (Poll keeps only its last read of the port, which the first status lines may miss). End of standard input ends it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -49,6 +50,7 @@ namespace PowerBoard
         static int _master;
         static bool _quiet = true;
         static bool _pressed;
+        static bool _reported;
         static int _battery = 1;
         static int _lastRead;
 
@@ -88,6 +90,7 @@ namespace PowerBoard
                     lock (Lock)
                     {
                         _pressed = true;
+                        _reported = false;
                     }
                 }
             }
@@ -133,7 +136,8 @@ namespace PowerBoard
                     case "quiet":
                     case "quiet 1":
                         _quiet = true;
-                        _pressed = false;
+                        _pressed = _pressed && !_reported;
+                        _reported = false;
                         lines.Add("Is now quiet");
                         break;
                     case "quiet 0":
@@ -188,6 +192,7 @@ namespace PowerBoard
         {
             if (_pressed)
             {
+                _reported = true;
                 yield return "IO: In PBTN=on.";
                 yield return "IO: In PBTN=off.";
             }
