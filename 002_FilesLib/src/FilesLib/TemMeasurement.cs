@@ -70,6 +70,7 @@ namespace FilesLib
             UnstackedRhoA[chl] = UnstackedRhoA2;
 
             StackTheData();
+            CalculateStandardDeviation();
         }
 
 
@@ -93,7 +94,7 @@ namespace FilesLib
                 {
                     string lpSize = lineSplit[1].Trim().Split(',')[0];
 
-                    LoopSize = float.Parse(lpSize);
+                    LoopSize = float.Parse(lpSize, System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 if (lineSplit[0] == "//EPSG")
@@ -297,6 +298,8 @@ namespace FilesLib
                 RampTimeOn = voltData.RampTimeOn,
                 TimeDelay = voltData.TimeDelay,
                 TxTurnOnTime = voltData.TxTurnOnTime,
+                IsNoise = voltData.IsNoise,
+                CoilSize = voltData.CoilSize,
             };
 
             List<Point> dataRho = new List<Point>(voltData.Data.Count);
@@ -419,8 +422,8 @@ namespace FilesLib
 
                     for (int i = 0; i < AveragedVolt.Count; i++)
                     {
-                        DiffArre[i] = DiffArre[i] + (AveragedVolt[i].Y - DataVolt[i].Y)*(AveragedVolt[i].Y - DataVolt[i].Y)/(avgCount - 1);
-                        DiffRhoA[i] = DiffRhoA[i] + (AveragedRhoA[i].Y - DataRhoA[i].Y) * (AveragedRhoA[i].Y - DataRhoA[i].Y) / (avgCount - 1);
+                        DiffArre[i] = DiffArre[i] + (AveragedVolt[i].Y - DataVolt[i].Y)*(AveragedVolt[i].Y - DataVolt[i].Y)/Math.Max(avgCount - 1, 1);
+                        DiffRhoA[i] = DiffRhoA[i] + (AveragedRhoA[i].Y - DataRhoA[i].Y) * (AveragedRhoA[i].Y - DataRhoA[i].Y) / Math.Max(avgCount - 1, 1);
                     }
                     
                 }

@@ -73,8 +73,8 @@ namespace FilesLib
 
             for (int i = 1; i < Data.Count; i++)
             {
-                var point = Data[i];
-                point.Y += Data[i - 1].Y;
+                var point = new Point { X = Data[i].X, Y = Data[i].Y };
+                point.Y += dataPoints[i - 1].Y;
 
                 dataPoints[i] = point;
             }

@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using FilesLib;
 using HelperLib;
@@ -77,8 +79,29 @@ namespace FilesLibTests
                 Assert.AreEqual(Times[i] + 1e-6, shifted.X, 1e-15);
                 Assert.AreEqual(RhoA(shifted), measurement.UnstackedRhoA[Channel.Channel1][1].Data[i].Y, RhoA(shifted) * 1e-9);
                 Assert.AreEqual(Times[i] + 1e-6, measurement.StackedRhoA[Channel.Channel1].Data[i].X, 1e-15);
+                Assert.AreEqual(Times[i] + 1e-6, measurement.RhoAStd[Channel.Channel1][i].X, 1e-15);
             }
             Assert.AreEqual(2e-5, measurement.StackedVolt[Channel.Channel2].Data[0].X, 1e-15);
+        }
+
+        [TestMethod]
+        public void LoopSizeIsReadWithADecimalPointWhateverTheCulture()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, File.ReadAllText(UsfFile).Replace("/LOOP_SIZE: 40,40", "/LOOP_SIZE: 12.5,12.5"));
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                TemMeasurement measurement = new TemMeasurement();
+                measurement.LoadData(file);
+                Assert.AreEqual(12.5f, measurement.LoopSize);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                File.Delete(file);
+            }
         }
 
         // late-time apparent resistivity of a 40 m x 40 m central loop

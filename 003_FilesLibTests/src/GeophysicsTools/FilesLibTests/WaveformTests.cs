@@ -29,6 +29,7 @@ namespace FilesLibTests
                 Assert.AreEqual(expected[i], waveform.IntegratedData[i].Y, 1e-9);
                 Assert.AreEqual(waveform.Data[i].X, waveform.IntegratedData[i].X);
             }
+            Assert.AreEqual(-0.1, waveform.Data[2].Y);  // the samples stay as read
         }
     }
 }
