@@ -105,10 +105,17 @@ namespace PowerBoardWT2Tests
                 Assert.AreEqual(29, extras.BatTwoTemperature);
 
                 Assert.AreEqual("Version 9.8.7", gets.AboutOld().FirmwareVersion);
+
+                // the board goes away: the poll ends, and says so
+                StopBoard(board);
+                System.Threading.Tasks.Task<PollOutput> unplugged = System.Threading.Tasks.Task.Run(gets.PollOld);
+                Assert.IsTrue(unplugged.Wait(60000));
+                Assert.IsTrue(unplugged.Result.IsError);
             }
             finally
             {
                 StopBoard(board);
+                FlowController._Errors.FlushErrorList();
             }
         }
     }

@@ -31,6 +31,12 @@ namespace PowerBoardWT2Tests
                     "#BAT: id=1 T=25 chg=0 lvl=62% cap=5100 V=15800 I=120" }, sequence, Types.Requests.ChargeLevel, 2));
 
             Assert.ThrowsExactly<IOException>(() => parser.HandleReply(new List<string>(), sequence, Types.Requests.Voltage, 1));
+
+            // automatic messages of two kinds in one reply
+            parser = new Parser();
+            Assert.AreEqual("Status=0 last read=0013", parser.HandleReply(
+                new List<string> { "IO: In EXTF=on.", "IO: In PBTN=on.", "IO: In PBTN=off.", "<begin smbs>", "Status=0 last read=0013", "<end>" }, sequence, Types.Requests.IsCharging, 1));
+            Assert.IsTrue(parser.ButtonPressed);
         }
 
         [TestMethod]

@@ -1,11 +1,13 @@
 using System.IO;
 using System.Collections.Generic;
 using System;
+using System.Runtime.CompilerServices;
 
 namespace PowerBoardWT2
 {
     class Common
     {
+        [MethodImpl(MethodImplOptions.Synchronized)]
         static public void DebugLog(string debugMessage)
         {
             StreamWriter fileWriter = new StreamWriter("C:\\\\tmp\\\\powerboard.log", true);
@@ -14,6 +16,7 @@ namespace PowerBoardWT2
             fileWriter.Close();
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         static public void DebugLogDetailed(string debugMessage)
         {
             StreamWriter fileWriter = new StreamWriter("C:\\\\tmp\\\\powerboard_detailed.log", true);
@@ -22,6 +25,7 @@ namespace PowerBoardWT2
             fileWriter.Close();
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         static public void DebugLogDetailed(string debugMessage, List<String> strList)
         {
             StreamWriter fileWriter = new StreamWriter("C:\\\\tmp\\\\powerboard_detailed.log", true);

@@ -25,6 +25,7 @@ namespace PowerBoardWT2
         private int _baudRate = 38400;
 
         private int _writeTimeout = 2000;
+        private int _replyTimeout = 5000;
         private bool _asyncReceiveData = false;
 
         private bool _portOpen = false;
@@ -164,6 +165,7 @@ namespace PowerBoardWT2
                     Common.DebugLogDetailed("Exchange.Send(commands): ReinitializePort()");
                     ReinitializePort();
                     System.Threading.Thread.Sleep(1000);
+                    FlowController._Errors.AddToList("The port " + _portName + " was closed, " + Parser.CommandsToString(commands) + " was not sent.");
                 }
             }
             catch (System.Exception ex)
@@ -173,6 +175,7 @@ namespace PowerBoardWT2
                     ReinitializePort();
                     Common.DebugLogDetailed("Unexpected EXCEPTION IN Exchange.Send(commands): " + ex.ToString());
                 }
+                FlowController._Errors.AddToList(ex.Message);
             }
         }
  
@@ -215,7 +218,7 @@ namespace PowerBoardWT2
 
         private List<string> CheckReceived()
         {
-            while (!Received)
+            for (int waited = 0; !Received && waited < _replyTimeout; waited += 100)
             {
                 Thread.Sleep(100);
             }
@@ -250,6 +253,8 @@ namespace PowerBoardWT2
                             ReinitializePort();
                             Common.DebugLogDetailed("Unexpected EXCEPTION IN Exchange.ReadFromPort(): " + ex.ToString());
                         }
+                        FlowController._Errors.AddToList(ex.Message);
+                        break;
                     }
                 }
             }
@@ -266,8 +271,8 @@ namespace PowerBoardWT2
         {
             try
             {
-                _portOpen = false;
                 if (_lastReset.AddSeconds(10) > System.DateTime.UtcNow) { return; } //only reset once every 10 seconds
+                _portOpen = false;
                 _lastReset = System.DateTime.UtcNow;
 
                 Common.DebugLogDetailed("Exchange.ReinitializePort(): Close Port ");

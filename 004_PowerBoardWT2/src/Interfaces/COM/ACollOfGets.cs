@@ -297,6 +297,7 @@ namespace PowerBoardWT2
             catch (Exception ex)
             {
                 Common.DebugLogDetailed("Outer Exc(): " + ex.ToString());
+                pr.IsError = true;
             }
 
             return pr;

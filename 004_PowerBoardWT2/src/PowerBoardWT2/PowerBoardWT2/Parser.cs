@@ -94,7 +94,7 @@ namespace PowerBoardWT2
             {//External power OFF
                 listReply.Remove("IO: In EXTF=off.");
             }
-            else if (listReply.Contains("LTC: SMBALERT cleared") && listReply.Contains("IO: In ALERT=off.") || listReply.Contains("LTC: SMBALERT cleared"))
+            if (listReply.Contains("LTC: SMBALERT cleared") && listReply.Contains("IO: In ALERT=off.") || listReply.Contains("LTC: SMBALERT cleared"))
             {
                
                 listReply.Remove("LTC: SMBALERT cleared");
@@ -107,7 +107,7 @@ namespace PowerBoardWT2
                 CheckBatteryOut = true;
                 
             }
-            else if (listReply.Contains("IO: In PBTN=on.") && listReply.Contains("IO: In PBTN=off."))
+            if (listReply.Contains("IO: In PBTN=on.") && listReply.Contains("IO: In PBTN=off."))
             {//Power button pressed
                 ButtonPressed = true;
                 listReply.Remove("IO: In PBTN=on.");
@@ -124,7 +124,7 @@ namespace PowerBoardWT2
                 ButtonPressed = true;
             listReply.Remove("IO: In PBTN=on.");                
             }
-            else if (listReply.Contains("Is now quiet"))
+            if (listReply.Contains("Is now quiet"))
             {
                 listReply.Remove("<begin quiet>");
                 listReply.Remove("Is now quiet");
