@@ -11,7 +11,7 @@ namespace ZipAndClean {
             var logsPath = @"C:\ProgramData\BRINOTOR\WalkTEMUI\Log\history";
             if (!Directory.Exists(logsPath)) Directory.CreateDirectory(logsPath);
 
-            string[] files = Directory.GetFiles(powerboardLogPath);
+            string[] files = Directory.Exists(powerboardLogPath) ? Directory.GetFiles(powerboardLogPath) : new string[0];
             var logfiles = new List<string>();
             foreach (var file in files) {
                 if (Path.GetFileName(file).ToLower().StartsWith("papc2_log")) logfiles.Add(file);
@@ -93,7 +93,7 @@ namespace ZipAndClean {
             }
         }
         private static void CleanTempFolders() {
-            string[] files = Directory.GetFiles(@"C:\tmp");
+            string[] files = Directory.Exists(@"C:\tmp") ? Directory.GetFiles(@"C:\tmp") : new string[0];
             foreach (var file in files) {
                 var filename = Path.GetFileName(file).ToLower();
                 if (filename.StartsWith("powerboard")) {
@@ -101,6 +101,7 @@ namespace ZipAndClean {
                 }
             }
             DirectoryInfo dir = new DirectoryInfo(@"C:\temp");
+            if (!dir.Exists) return;
             foreach (var fi in dir.GetFiles()) {
                 Console.WriteLine("file: " + fi.Name);
                 DeleteFile(fi.FullName);

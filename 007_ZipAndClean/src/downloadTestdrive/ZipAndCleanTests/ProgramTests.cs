@@ -80,6 +80,19 @@ namespace ZipAndCleanTests
         }
 
         [TestMethod]
+        public void MissingPaPCAndTmpFoldersAreSkipped()
+        {
+            string folder = NewWorkingFolder();
+            Directory.Delete(Path.Combine(folder, PaPCFolder), true);
+            Directory.Delete(Path.Combine(folder, TmpFolder), true);
+
+            Run(folder);
+
+            CollectionAssert.AreEqual(new[] { "ErrLog.txt", "history" }, Names(folder, LogFolder));
+            CollectionAssert.AreEqual(Array.Empty<string>(), Names(folder, TempFolder));
+        }
+
+        [TestMethod]
         public void AnyArgumentPrintsTheHelpAndChangesNothing()
         {
             string folder = NewWorkingFolder();
