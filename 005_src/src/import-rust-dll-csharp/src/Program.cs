@@ -20,6 +20,7 @@ namespace import_rust_dll_csharp
                 {
                     TestData td = new TestData();
                     if (0 != (errCode = td.LoadData())) { throw new Exception() ; }
+                    errCode = -99;
                     int idx = evaluate_rogowski_data(td.Data);
                     if ( idx >= 0 )
                     {
@@ -40,7 +41,7 @@ namespace import_rust_dll_csharp
             }
             catch (Exception ex)
             {
-                Console.Write("{0}", errCode, ex.ToString());
+                Console.WriteLine("{0}", errCode, ex.ToString());
             }
         }
     }
