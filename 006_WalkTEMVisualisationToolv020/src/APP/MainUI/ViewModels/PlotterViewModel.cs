@@ -120,8 +120,8 @@ namespace MainUI.ViewModels
 
         int ScreenShotCount(string path, string fileName) {
             DirectoryInfo d = new DirectoryInfo(path);
-            var pattern = fileName;
-            pattern += "(_\\d*).png";
+            var pattern = "^" + Regex.Escape(fileName);
+            pattern += "(_\\d*)\\.png$";
             var rx = new Regex(pattern, RegexOptions.Compiled | RegexOptions.IgnoreCase);
             return d.GetFiles().Count(x => rx.IsMatch(x.Name));
         }
@@ -140,7 +140,7 @@ namespace MainUI.ViewModels
             }
             catch
             {
-                
+                throw;
             }
         }
 
@@ -255,6 +255,7 @@ namespace MainUI.ViewModels
             }
             catch
             {
+                throw;
             }
 
             return result;
@@ -286,6 +287,7 @@ namespace MainUI.ViewModels
                 Color = OxyColor.Parse(hexColor),
                 StrokeThickness = lineThickness,
                 LineStyle = lineStyle,
+                MarkerType = markerType,
                 Tag = tag,
                 IsVisible = false,
                 InterpolationAlgorithm = InterpolationAlgorithms.UniformCatmullRomSpline
@@ -465,8 +467,9 @@ namespace MainUI.ViewModels
                     PlotModel.Background = OxyColors.Undefined;
                     PlotModel.InvalidatePlot(true);
                 }
-                catch (Exception) {
-                    // ignored
+                catch (Exception ex) {
+                    await DialogCoordinator.Instance.ShowMessageAsync(this, "Failure taking screenshot", $"Failure while saving the screenshot: {ex.Message}",
+                        MessageDialogStyle.Affirmative);
                 }
             }
             , p => true

@@ -270,6 +270,8 @@ namespace MainUI.ViewModels
             }
 
             var stackedData = _temMeasurement.StackedVolt[selectedChannel].Data;
+            var title = series.Title ?? "";
+            var voltData = title.Contains(':') ? _temMeasurement.UnstackedVolt[selectedChannel][int.Parse(title.Substring(title.LastIndexOf(':') + 1))].Data : stackedData;
             var seriesType = series.GetType();
             Series dataSeries;
             if (seriesType == typeof(LineSeries))
@@ -281,7 +283,7 @@ namespace MainUI.ViewModels
                     LineStyle = ((LineSeries) series).LineStyle, 
                     Color = ((LineSeries) series).Color
                 };
-                foreach (var point in stackedData)
+                foreach (var point in voltData)
                 {
                     var voltPoint = new Point()
                     {
@@ -447,7 +449,7 @@ namespace MainUI.ViewModels
             var success = false;
             var availablePlotTypes = new List<PlotTypes>();
 
-            await Task.Run(async () =>
+            await System.Windows.Application.Current.Dispatcher.InvokeAsync(async () =>
             {
                 try
                 {
@@ -1105,7 +1107,7 @@ namespace MainUI.ViewModels
             }
         }, p => true);
         
-        public ICommand ForwardCalculation => new RelayCommand(p =>
+        public ICommand ForwardCalculation => new RelayCommand(async p =>
         {
             Channel selectedChannel;
             switch (_plotType)
@@ -1184,8 +1186,9 @@ namespace MainUI.ViewModels
                 PlotModel.InvalidatePlot(true);
 
             }
-            catch (System.IO.FileNotFoundException)
+            catch (System.IO.FileNotFoundException e)
             {
+                await DialogCoordinator.Instance.ShowMessageAsync(this, "Failure in forward calculation", "Failure while running the forward calculation: " + e.Message);
             }
 
 

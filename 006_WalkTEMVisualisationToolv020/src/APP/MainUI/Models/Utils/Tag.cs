@@ -10,6 +10,6 @@ namespace MainUI.Models.Utils
         public DataMode DataMode { get; set; }
         public SelectionMode SelectionMode { get; set; }
         public List<Channel> Channels { get; set; }
-        public PlotTypes ChannelsForwardResponse { get; set; }
+        public PlotTypes? ChannelsForwardResponse { get; set; }
     }
 }
