@@ -55,19 +55,19 @@ namespace FilesLib
 
         public void ShiftTime(double timeShift, Channel chl)
         {
-            List<MeasurementSample> UnstackedVolt2g = UnstackedVolt[chl];
-            List<MeasurementSample> UnstackedRhoA2 = new List<MeasurementSample>();
-            foreach (MeasurementSample sample in UnstackedVolt2g)
+            List<MeasurementSample> sweepsVolt = UnstackedVolt[chl];
+            List<MeasurementSample> sweepsRhoA = new List<MeasurementSample>();
+            foreach (MeasurementSample sample in sweepsVolt)
             {
                 foreach (Point t in sample.Data)
                 {
                     t.X += timeShift;
                 }
 
-                UnstackedRhoA2.Add(CalculateRhoAMeasurementSample(sample));
+                sweepsRhoA.Add(CalculateRhoAMeasurementSample(sample));
             }
 
-            UnstackedRhoA[chl] = UnstackedRhoA2;
+            UnstackedRhoA[chl] = sweepsRhoA;
 
             StackTheData();
             CalculateStandardDeviation();
@@ -131,24 +131,24 @@ namespace FilesLib
                 }
             }
 
-            string[] sweepMeaurements = fileTextSplit[1].Split("END\r\n\r\n\r\n");
+            string[] sweepMeasurements = fileTextSplit[1].Split("END\r\n\r\n\r\n");
 
-            for (int i = 0; i < sweepMeaurements.Length; i++)
+            for (int i = 0; i < sweepMeasurements.Length; i++)
             {
-                string line = sweepMeaurements[i].Trim();
+                string line = sweepMeasurements[i].Trim();
 
-                sweepMeaurements[i] = line.EndsWith("END") ? line.Remove(line.Length - 3).Trim() : line;
+                sweepMeasurements[i] = line.EndsWith("END") ? line.Remove(line.Length - 3).Trim() : line;
             }
 
-            foreach (string line in sweepMeaurements)
+            foreach (string line in sweepMeasurements)
             {
-                string[] meaurement = line.Split("\r\n/");
+                string[] measurement = line.Split("\r\n/");
 
                 MeasurementSample volt = new MeasurementSample();
 
                 Channel chl = Channel.Channel1;
 
-                foreach (string att in meaurement)
+                foreach (string att in measurement)
                 {
 
                     string[] lineSplit = att.Split(": ");
@@ -194,8 +194,7 @@ namespace FilesLib
                             volt.IsNoise = int.Parse(lineSplit[1], System.Globalization.CultureInfo.InvariantCulture) == 1;
                             break;
                         case "CHANNEL":
-                            Channel channel;
-                            channel = lineSplit[1] switch
+                            chl = lineSplit[1] switch
                             {
                                 "1" => Channel.Channel1,
                                 "2" => Channel.Channel2,
@@ -215,7 +214,6 @@ namespace FilesLib
                                 "16" => Channel.Channel16,
                                 _ => Channel.ChannelX
                             };
-                            chl = channel;
                             break;
                         default:
                             continue;
@@ -375,8 +373,8 @@ namespace FilesLib
 
                     for (int i = 0; i < dataCounter; i++)
                     {
-                        stackedVolts.Data[i] += volt.Data[i] / (double)stackedCounter;
-                        stackedRhoA.Data[i] += VoltToRho(volt.Data[i]) / (double)stackedCounter;
+                        stackedVolts.Data[i] += volt.Data[i] / stackedCounter;
+                        stackedRhoA.Data[i] += VoltToRho(volt.Data[i]) / stackedCounter;
                     }
                 }
 
@@ -398,31 +396,31 @@ namespace FilesLib
             foreach (Channel chl in UnstackedVolt.Keys)
             {
                 List<Point> AveragedVolt = StackedVolt[chl].Data;
-                List<MeasurementSample> UnstackedVolt2g = UnstackedVolt[chl];
+                List<MeasurementSample> SweepsVolt = UnstackedVolt[chl];
 
-                double[] DiffArre = new double[AveragedVolt.Count];
+                double[] DiffVolt = new double[AveragedVolt.Count];
 
                 List<Point> AveragedRhoA = StackedRhoA[chl].Data;
-                List<MeasurementSample> UnstackedRhoA2 = UnstackedRhoA[chl];
+                List<MeasurementSample> SweepsRhoA = UnstackedRhoA[chl];
 
                 double[] DiffRhoA = new double[AveragedVolt.Count];
 
-                int avgCount = UnstackedVolt2g.Count;
+                int avgCount = SweepsVolt.Count;
 
                 for(int i = 0; i < AveragedVolt.Count; i++)
                 {
-                    DiffArre[i] = 0;
+                    DiffVolt[i] = 0;
                     DiffRhoA[i] = 0;
                 }
 
-                foreach ((MeasurementSample smpleVolt, MeasurementSample smpleRhoA) in UnstackedVolt2g.Zip(UnstackedRhoA2))
+                foreach ((MeasurementSample sampleVolt, MeasurementSample sampleRhoA) in SweepsVolt.Zip(SweepsRhoA))
                 {
-                    List<Point> DataVolt = smpleVolt.Data;
-                    List<Point> DataRhoA = smpleRhoA.Data;
+                    List<Point> DataVolt = sampleVolt.Data;
+                    List<Point> DataRhoA = sampleRhoA.Data;
 
                     for (int i = 0; i < AveragedVolt.Count; i++)
                     {
-                        DiffArre[i] = DiffArre[i] + (AveragedVolt[i].Y - DataVolt[i].Y)*(AveragedVolt[i].Y - DataVolt[i].Y)/Math.Max(avgCount - 1, 1);
+                        DiffVolt[i] = DiffVolt[i] + (AveragedVolt[i].Y - DataVolt[i].Y)*(AveragedVolt[i].Y - DataVolt[i].Y)/Math.Max(avgCount - 1, 1);
                         DiffRhoA[i] = DiffRhoA[i] + (AveragedRhoA[i].Y - DataRhoA[i].Y) * (AveragedRhoA[i].Y - DataRhoA[i].Y) / Math.Max(avgCount - 1, 1);
                     }
                     
@@ -441,7 +439,7 @@ namespace FilesLib
                 for (int i = 0; i < AveragedVolt.Count; i++)
                 {
                     RhoAStd[chl].Add(new Point() {X = AveragedRhoA[i].X, Y = Math.Sqrt(DiffRhoA[i])});
-                    VoltStd[chl].Add(new Point() { X = AveragedVolt[i].X, Y = Math.Sqrt(DiffArre[i]) });
+                    VoltStd[chl].Add(new Point() { X = AveragedVolt[i].X, Y = Math.Sqrt(DiffVolt[i]) });
                 }
             }
         }
@@ -460,7 +458,7 @@ namespace FilesLib
             Point rhoPoint = new Point
             {
                 X = time,
-                Y = 1 / pi * Math.Pow(factor * area / (20 * dataPointInVolt), ((double)2 / (double)3)) * Math.Pow(u0 / time, ((double)5 / (double)3))
+                Y = 1 / pi * Math.Pow(factor * area / (20 * dataPointInVolt), 2.0 / 3.0) * Math.Pow(u0 / time, 5.0 / 3.0)
             };
 
 

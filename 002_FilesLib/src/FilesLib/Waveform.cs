@@ -24,9 +24,9 @@ namespace FilesLib
             FileName = fileName;
             string[] dataRow = System.IO.File.ReadAllLines(fileName);
 
-            string sa = dataRow[1].Split('\t')[0].Trim('(', ')');
+            string unit = dataRow[1].Split('\t')[0].Trim('(', ')');
 
-            TimeUnit = sa switch
+            TimeUnit = unit switch
             {
                 "us" => TimeUnitEnum.Us,
                 "ms" => TimeUnitEnum.Ms,
@@ -42,15 +42,15 @@ namespace FilesLib
 
                 for (int i = 3; i < dataRow.Length; i++)
                 {
-                    string[] twoData = dataRow[i].Split('\t');
+                    string[] columns = dataRow[i].Split('\t');
 
-                    double timeValue = double.Parse(twoData[0], System.Globalization.CultureInfo.InvariantCulture) * factorTime;
-                    double strVoltage = double.Parse(twoData[2], System.Globalization.CultureInfo.InvariantCulture);
+                    double timeValue = double.Parse(columns[0], System.Globalization.CultureInfo.InvariantCulture) * factorTime;
+                    double voltage = double.Parse(columns[2], System.Globalization.CultureInfo.InvariantCulture);
 
                     Point dataPoint = new Point
                     {
                         X = timeValue,
-                        Y = strVoltage,
+                        Y = voltage,
                     };
 
                     Data.Add(dataPoint);
