@@ -29,7 +29,6 @@ namespace PowerBoardWT2
         private bool _asyncReceiveData = false;
 
         private bool _portOpen = false;
-        private List<string> _list = null;
         private bool _bReceived = false;
         internal bool Received
         {
@@ -95,7 +94,7 @@ namespace PowerBoardWT2
         private void SerialPort_DataReceivedVeryAsync(object sender, SerialDataReceivedEventArgs e)
         {
             Received = true;
-            List<string> _lsList = CheckReceived();
+            CheckReceived();
         }
 
         private void SerialPort_DataReceivedAsync(object sender, SerialDataReceivedEventArgs e)
@@ -211,9 +210,7 @@ namespace PowerBoardWT2
             t1.Start();         
             t1.Wait();
             Received = false;
-            List<string> retObj = new List<string>();           
-            retObj = t1.Result;
-            return retObj;
+            return t1.Result;
         }
 
         private List<string> CheckReceived()

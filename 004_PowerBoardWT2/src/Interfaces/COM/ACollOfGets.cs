@@ -23,7 +23,7 @@ namespace PowerBoardWT2
                 _oExchange = new Exchange(portName, false);
                 _oExchange.Send("quiet 1");
                 System.Threading.Thread.Sleep(500);
-                var replyList = _oExchange.GetReceivedAsync();
+                _oExchange.GetReceivedAsync();
                 _initialized = true;
             }
             return true;
