@@ -35,7 +35,7 @@ namespace import_rust_dll_csharp
                 {
                     IntPtr result = get_version();
                     int[] ret_ver = new int[3];
-                    System.Runtime.InteropServices.Marshal.Copy(result, ret_ver, 0, 3);
+                    Marshal.Copy(result, ret_ver, 0, 3);
                     Console.WriteLine("v{0}.{1}.{2}", ret_ver[0], ret_ver[1], ret_ver[2]);
                 }
             }

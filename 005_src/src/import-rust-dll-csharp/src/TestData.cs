@@ -17,10 +17,10 @@ namespace import_rust_dll_csharp
             {
                 return n;
             }
-            this.Data = new double[6, n];
+            this.Data = new double[OHMS.ohms.Length, n];
 
             string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data") + Path.DirectorySeparatorChar;
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < OHMS.ohms.Length; i++)
             {
                 string file = path + OHMS.ohms[i] + ending;
                 if (0 != (result = FromRgsFile(file, i)))
