@@ -7,11 +7,11 @@ using System.IO.Compression;
 namespace ZipAndClean {
     class Program {
         private static void ZipPaPCLogs() {
-            var powerboardLogPath = @"C:\ProgramData\PaPC";
+            var papcLogPath = @"C:\ProgramData\PaPC";
             var logsPath = @"C:\ProgramData\BRINOTOR\WalkTEMUI\Log\history";
             if (!Directory.Exists(logsPath)) Directory.CreateDirectory(logsPath);
 
-            string[] files = Directory.Exists(powerboardLogPath) ? Directory.GetFiles(powerboardLogPath) : new string[0];
+            string[] files = Directory.Exists(papcLogPath) ? Directory.GetFiles(papcLogPath) : new string[0];
             var logfiles = new List<string>();
             foreach (var file in files) {
                 if (Path.GetFileName(file).ToLower().StartsWith("papc2_log")) logfiles.Add(file);
@@ -41,11 +41,11 @@ namespace ZipAndClean {
         }
 
         private static void ZipWalkTEMUIErrorLogs() {
-            var warmupLogPath = @"C:\ProgramData\BRINOTOR\WalkTEMUI\Log";
-            var logsPath = Path.Combine(warmupLogPath, "history");
+            var walkTEMUILogPath = @"C:\ProgramData\BRINOTOR\WalkTEMUI\Log";
+            var logsPath = Path.Combine(walkTEMUILogPath, "history");
             if (!Directory.Exists(logsPath)) Directory.CreateDirectory(logsPath);
 
-            string[] files = Directory.GetFiles(warmupLogPath);
+            string[] files = Directory.GetFiles(walkTEMUILogPath);
             var logfiles = new List<string>();
             foreach (var file in files) {
                 if (Path.GetFileName(file).ToLower() != "errlog.txt") logfiles.Add(file);
