@@ -165,7 +165,7 @@ namespace MainUI.ViewModels
 
         void SetupAxis(AxisScale axisScale) {
             PlotModel.Axes.Clear();
-            LogarithmicAxis a1 = new LogarithmicAxis {
+            LogarithmicAxis verticalAxis = new LogarithmicAxis {
                 UseSuperExponentialFormat = true,
                 Title = axisScale == AxisScale.Standard ? "apparent resistivity" : "dB / dt",
                 MajorGridlineStyle = LineStyle.Solid,
@@ -173,15 +173,15 @@ namespace MainUI.ViewModels
 
             };
 
-            LogarithmicAxis a2 = new LogarithmicAxis {
+            LogarithmicAxis horizontalAxis = new LogarithmicAxis {
                 UseSuperExponentialFormat = true,
                 Position = AxisPosition.Bottom,
                 Title = "Time [s]",
                 MajorGridlineStyle = LineStyle.Solid
             };
 
-            PlotModel.Axes.Add(a1);
-            PlotModel.Axes.Add(a2);
+            PlotModel.Axes.Add(verticalAxis);
+            PlotModel.Axes.Add(horizontalAxis);
         }
 
         bool CreatePlotModelForPlotter() {

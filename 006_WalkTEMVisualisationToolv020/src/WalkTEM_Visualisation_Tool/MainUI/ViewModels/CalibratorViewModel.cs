@@ -399,7 +399,6 @@ namespace MainUI.ViewModels
             if (isLogLog)
             {
                 PlotModel.Axes.Clear();
-                var wpfLogAxis = new OxyPlot.Wpf.LogarithmicAxis();
                 var logAxis = new LogarithmicAxis
                 {
                     UseSuperExponentialFormat = true,
@@ -622,8 +621,8 @@ namespace MainUI.ViewModels
 
                 var newMarker = new ScatterPoint(lineSeries.Points[indexOfNearestPoint].X, lineSeries.Points[indexOfNearestPoint].Y, MarkerSize, indexOfNearestPoint, indexOfNearestPoint);
 
-                var selectionMode = (Tag)selectedSeries?.Tag;
-                if (selectionMode != null && selectionMode.SelectionMode == SelectionMode.RampSelection)
+                var selectedTag = (Tag)selectedSeries?.Tag;
+                if (selectedTag != null && selectedTag.SelectionMode == SelectionMode.RampSelection)
                 {
                     if (nearestPoint != null)
                     {
@@ -783,22 +782,22 @@ namespace MainUI.ViewModels
 
         public ICommand RemoveData => new RelayCommand(param =>
         {
-            var scatterSeries = (LineSeries)PlotModel.Series.First(x => x.IsVisible && x.GetType() == typeof(LineSeries));
+            var waveFormSeries = (LineSeries)PlotModel.Series.First(x => x.IsVisible && x.GetType() == typeof(LineSeries));
             var selectSeries = (ScatterSeries)PlotModel.Series.First(x => x.IsVisible && x.GetType() == typeof(ScatterSeries));
 
             switch ((SelectionMode)param)
             {
                 case SelectionMode.Before:
                     var selectedDataBeforeInt = (int)selectSeries.Points[0].Tag;
-                    scatterSeries.Points.RemoveRange(0, selectedDataBeforeInt);
-                    _waveFormData[GetTemPlotType(scatterSeries)].Item2.ProcessingSteps.Add(new Tuple<ProcessingType, int, int>(ProcessingType.RemovePoints, 0, selectedDataBeforeInt));
+                    waveFormSeries.Points.RemoveRange(0, selectedDataBeforeInt);
+                    _waveFormData[GetTemPlotType(waveFormSeries)].Item2.ProcessingSteps.Add(new Tuple<ProcessingType, int, int>(ProcessingType.RemovePoints, 0, selectedDataBeforeInt));
 
                     break;
                 case SelectionMode.After:
                     var firstIndex = (int)selectSeries.Points[0].Tag;
-                    var nrOfData = scatterSeries.Points.Count;
-                    scatterSeries.Points.RemoveRange(firstIndex, nrOfData - firstIndex);
-                    _waveFormData[GetTemPlotType(scatterSeries)].Item2.ProcessingSteps.Add(new Tuple<ProcessingType, int, int>(ProcessingType.RemovePoints, firstIndex, nrOfData - firstIndex));
+                    var nrOfData = waveFormSeries.Points.Count;
+                    waveFormSeries.Points.RemoveRange(firstIndex, nrOfData - firstIndex);
+                    _waveFormData[GetTemPlotType(waveFormSeries)].Item2.ProcessingSteps.Add(new Tuple<ProcessingType, int, int>(ProcessingType.RemovePoints, firstIndex, nrOfData - firstIndex));
                     break;
                 case SelectionMode.Between:
                     var index1 = (int)selectSeries.Points[0].Tag;
@@ -806,19 +805,19 @@ namespace MainUI.ViewModels
 
                     if (index1 < index2)
                     {
-                        scatterSeries.Points.RemoveRange(index1, index2 - index1);
-                        _waveFormData[GetTemPlotType(scatterSeries)].Item2.ProcessingSteps.Add(new Tuple<ProcessingType, int, int>(ProcessingType.RemovePoints, index1, index2 - index1));
+                        waveFormSeries.Points.RemoveRange(index1, index2 - index1);
+                        _waveFormData[GetTemPlotType(waveFormSeries)].Item2.ProcessingSteps.Add(new Tuple<ProcessingType, int, int>(ProcessingType.RemovePoints, index1, index2 - index1));
                     }
                     else
                     {
-                        scatterSeries.Points.RemoveRange(index2, index1 - index2);
-                        _waveFormData[GetTemPlotType(scatterSeries)].Item2.ProcessingSteps.Add(new Tuple<ProcessingType, int, int>(ProcessingType.RemovePoints, index2, index1 - index2));
+                        waveFormSeries.Points.RemoveRange(index2, index1 - index2);
+                        _waveFormData[GetTemPlotType(waveFormSeries)].Item2.ProcessingSteps.Add(new Tuple<ProcessingType, int, int>(ProcessingType.RemovePoints, index2, index1 - index2));
                     }
 
                     break;
             }
 
-            NormalizeData(scatterSeries);
+            NormalizeData(waveFormSeries);
             selectSeries.Points.Clear();
             SetSelectionMode(SelectionMode.NoSelection);
             PlotModel.ResetAllAxes();
@@ -827,7 +826,7 @@ namespace MainUI.ViewModels
 
         public ICommand RemoveOffset => new RelayCommand(param =>
         {
-            var scatterSeries = (LineSeries) PlotModel.Series.First(x => x.IsVisible && x.GetType() == typeof(LineSeries));
+            var waveFormSeries = (LineSeries) PlotModel.Series.First(x => x.IsVisible && x.GetType() == typeof(LineSeries));
             var selectSeries = (ScatterSeries) PlotModel.Series.First(x => x.IsVisible && x.GetType() == typeof(ScatterSeries));
             var x1 = 0;
             var x2 = 0;
@@ -841,7 +840,7 @@ namespace MainUI.ViewModels
                     break;
                 case SelectionMode.After:
                     x1 = (int)selectSeries.Points[0].Tag;
-                    x2 = scatterSeries.Points.Count - 1;
+                    x2 = waveFormSeries.Points.Count - 1;
                     break;
                 case SelectionMode.Between:
                     x1 = (int)selectSeries.Points[0].Tag;
@@ -856,18 +855,18 @@ namespace MainUI.ViewModels
                     break;
             }
 
-            var y1 = scatterSeries.Points[x1];
-            var y2 = scatterSeries.Points[x2];
+            var y1 = waveFormSeries.Points[x1];
+            var y2 = waveFormSeries.Points[x2];
 
             var slope = (y2.Y - y1.Y) / (x2 - x1);
 
-            for (var i = 0; i < scatterSeries.Points.Count; i++)
+            for (var i = 0; i < waveFormSeries.Points.Count; i++)
             {
-                scatterSeries.Points[i] = new DataPoint(scatterSeries.Points[i].X, scatterSeries.Points[i].Y - slope * i);
+                waveFormSeries.Points[i] = new DataPoint(waveFormSeries.Points[i].X, waveFormSeries.Points[i].Y - slope * i);
             }
 
-            _waveFormData[GetTemPlotType(scatterSeries)].Item2.ProcessingSteps.Add(new Tuple<ProcessingType, int, int>(ProcessingType.RemoveOffset, x1, x2));
-            NormalizeData(scatterSeries);
+            _waveFormData[GetTemPlotType(waveFormSeries)].Item2.ProcessingSteps.Add(new Tuple<ProcessingType, int, int>(ProcessingType.RemoveOffset, x1, x2));
+            NormalizeData(waveFormSeries);
             selectSeries.Points.Clear();
             SetSelectionMode(SelectionMode.NoSelection);
             PlotModel.ResetAllAxes();
@@ -989,8 +988,8 @@ namespace MainUI.ViewModels
             var offsetOnRamp = onScatterData[0].X;
             var offsetOffRamp = offScatterData[0].X;
 
-            onScatterData.ForEach(je => { lmOnData.Add(new Point { X = je.X - offsetOnRamp, Y = je.Y }); });
-            offScatterData.ForEach(jf => { lmOffData.Add(new Point { X = jf.X - offsetOffRamp, Y = jf.Y }); });
+            onScatterData.ForEach(scatterPoint => { lmOnData.Add(new Point { X = scatterPoint.X - offsetOnRamp, Y = scatterPoint.Y }); });
+            offScatterData.ForEach(scatterPoint => { lmOffData.Add(new Point { X = scatterPoint.X - offsetOffRamp, Y = scatterPoint.Y }); });
 
             lmOnData.Sort((a, b) => a.X.CompareTo(b.X));
             lmOffData.Sort((a, b) => a.X.CompareTo(b.X));
