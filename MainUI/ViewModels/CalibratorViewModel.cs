@@ -357,8 +357,7 @@ namespace MainUI.ViewModels
                     {
                         if (series.GetType() == (typeof(ScatterSeries)))
                         {
-                            var ss = (ScatterSeries)series;
-                            SetSelectionMode(((Tag)ss.Tag).SelectionMode);
+                            SetSelectionMode(selectedTag.SelectionMode);
                         }
 
                         if ((int)selectedTag.PlotType < 16)
